@@ -24,7 +24,7 @@ namespace solroNor.PdfWriter
 
             Dictionary<string, Cid> embeddedAttachments = new Dictionary<string, Cid>();
             Regex rComment = new Regex("\\<![ \\r\\n\\t]*(--(?:[^\\-]|(\\r)|(\\n)|(-[^\\-]))*--[ \\r\\n\\t]*)\\>");
-            rComment.Replace(html, "<!-- comment removed -->");
+            html = rComment.Replace(html, "<!-- comment removed -->");
             string pattern = "(?i:(<\\s*IMG[^>]*SRC\\s*=\\s*)|(<\\s*BODY[^>]*BACKGROUND\\s*=\\s*)|(<\\s*TABLE[^>]*BACKGROUND\\s*=\\s*)|(<\\s*LINK[^>]*HREF\\s*=\\s*))(?<file>(([\\\"])([^\\\"]*)[\\\"])|((['])([^']*)['])|([^\\s>]+))([^>]*>)";
             Regex rImg = new Regex(pattern);
             foreach (Match m in rImg.Matches(html))
@@ -35,10 +35,10 @@ namespace solroNor.PdfWriter
                 imgFile = Uri.UnescapeDataString(imgFile); // turn "%20" to spaces, etc
                 if (!imgFile.StartsWith("cid:"))
                 {	// cid: means image file is within archive
-                    imgFile = ResolvePath(imgFile, baseUrl);
                     if (!imgFile.Substring(2).Contains(":"))
                     {
                         // not a full path on remote host
+                        imgFile = ResolvePath(imgFile, baseUrl);
                         Group g = m.Groups["file"];
                         html = html.Substring(0, g.Index + deltaIndex) + "\"" + imgFile + "\"" + html.Substring(g.Index + deltaIndex + g.Length);
                         deltaIndex = deltaIndex - (g.Length) + imgFile.Length + 2;
@@ -62,7 +62,7 @@ namespace solroNor.PdfWriter
 
             Dictionary<string, Cid> embeddedAttachments = new Dictionary<string, Cid>();
             Regex rComment = new Regex("\\<![ \\r\\n\\t]*(--(?:[^\\-]|(\\r)|(\\n)|(-[^\\-]))*--[ \\r\\n\\t]*)\\>");
-            rComment.Replace(body, "<!-- comment removed -->");
+            body = rComment.Replace(body, "<!-- comment removed -->");
             string pattern = "(?i:(<\\s*IMG[^>]*SRC\\s*=\\s*)|(<\\s*BODY[^>]*BACKGROUND\\s*=\\s*)|(<\\s*TABLE[^>]*BACKGROUND\\s*=\\s*)|(<\\s*LINK[^>]*HREF\\s*=\\s*))(?<file>(([\\\"])([^\\\"]*)[\\\"])|((['])([^']*)['])|([^\\s>]+))([^>]*>)";
             Regex rImg = new Regex(pattern);
             foreach (Match m in rImg.Matches(body))
