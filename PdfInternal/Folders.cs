@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace solroNor.PdfInternal
 {
@@ -13,5 +14,14 @@ namespace solroNor.PdfInternal
 		public static string GetApplicationDataFolder( string printerName ) { return Environment.GetFolderPath( Environment.SpecialFolder.ApplicationData ); }
 
 		public static string GetLocalApplicationDataFolder( string printerName ) { return Environment.GetFolderPath( Environment.SpecialFolder.LocalApplicationData ); }
+
+		/// <summary>
+		/// The printer's folder for temporary files of the current user; it is created when missing.
+		/// </summary>
+		public static string GetUserTempFolder( string printerName ) {
+			string folder = Path.Combine( Path.GetTempPath(), "PDF Writer", Uri.EscapeDataString( printerName ) );
+			Directory.CreateDirectory( folder );
+			return folder;
+		}
 	}
 }
