@@ -20,7 +20,7 @@ namespace solroNor.PdfInternal
 			if( length >= 2 && head[0] == 0xFF && head[1] == 0xFE ) return Encoding.Unicode;
 			if( length >= 2 && head[0] == 0xFE && head[1] == 0xFF ) return Encoding.BigEndianUnicode;
 			if( length >= 3 && head[0] == 0xEF && head[1] == 0xBB && head[2] == 0xBF ) return Encoding.UTF8;
-			if( length >= 2 && head[0] != 0 && head[1] == 0 ) return Encoding.Unicode;
+			if( length >= 2 && head[0] != 0 && head[1] == 0 ) return new UnicodeEncoding( false, false );
 			return Encoding.Default;
 		}
 	}

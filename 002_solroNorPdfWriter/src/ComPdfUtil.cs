@@ -4,7 +4,7 @@ using Microsoft.Win32;
 using System.Management;
 
 
-using PdfInternal;
+using solroNor.PdfInternal;
 
 namespace solroNor.PdfWriter
 {
