@@ -49,8 +49,10 @@ namespace solroNor.PdfInternal
 
 	public static class Ghostscript
 	{
+		private const string Executable = @"\ghostscript\gs";
+
 		public static bool GetGhostscriptExecutable( string printerApplicationFolder, out string executablePath, out int majorVersion, out int minorVersion ) {
-			executablePath = printerApplicationFolder + @"\ghostscript\gs";
+			executablePath = printerApplicationFolder + Executable;
 			return Converter.GetExecutable( executablePath, "--version", out majorVersion, out minorVersion );
 		}
 
@@ -58,9 +60,8 @@ namespace solroNor.PdfInternal
 		/// The printer's Ghostscript; an exception when the printer has none.
 		/// </summary>
 		internal static string GetExecutable( string printerName ) {
-			string path;
-			int major, minor;
-			if( !GetGhostscriptExecutable( PdfUtil.GetPrinterAppFolder( printerName ), out path, out major, out minor ) ) throw new FileNotFoundException( "Ghostscript is not installed for the printer '" + printerName + "'.", path );
+			string path = PdfUtil.GetPrinterAppFolder( printerName ) + Executable;
+			if( !File.Exists( path ) ) throw new FileNotFoundException( "Ghostscript is not installed for the printer '" + printerName + "'.", path );
 			return path;
 		}
 	}
