@@ -222,21 +222,26 @@ namespace solroNor.PdfInternal
 		/// UTF-16 with a byte order mark.
 		/// </summary>
 		public static void WriteIniString( string fileName, string sectionName, string valueName, string value ) {
-			ConfigurationFile config = new ConfigurationFile();
-			config.FileName = fileName;
-			config.Encoding = File.Exists( fileName ) ? Configuration.DetectIniEncoding( fileName ) : Encoding.Unicode;
-			if( File.Exists( fileName ) ) config.Load();
+			ConfigurationFile config = LoadIni( fileName );
 			config.WriteSetting( sectionName, valueName, value );
 			config.Save();
 		}
 
 		public static string ReadIniString( string fileName, string sectionName, string valueName, string defaultValue ) {
-			if( !File.Exists( fileName ) ) return defaultValue;
+			return LoadIni( fileName ).ReadSetting( sectionName, valueName, defaultValue );
+		}
+
+		/// <summary>
+		/// The ini file read in its own encoding; a missing file gives an empty one.
+		/// </summary>
+		private static ConfigurationFile LoadIni( string fileName ) {
 			ConfigurationFile config = new ConfigurationFile();
 			config.FileName = fileName;
-			config.Encoding = Configuration.DetectIniEncoding( fileName );
-			config.Load();
-			return config.ReadSetting( sectionName, valueName, defaultValue );
+			if( File.Exists( fileName ) ) {
+				config.Encoding = Configuration.DetectIniEncoding( fileName );
+				config.Load();
+			}
+			return config;
 		}
 	}
 }
