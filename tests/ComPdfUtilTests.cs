@@ -39,6 +39,7 @@ namespace solroNor.Tests
 			settings.WriteSettingsFile( global );
 			Assert.False( com.AllowExecute( "Execute Printer" ) );
 			settings.RemoveSettingsFile( global );
+			Directory.Delete( Path.GetDirectoryName( global ) );
 		}
 
 		[Fact]
