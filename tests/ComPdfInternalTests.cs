@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using solroNor.PdfInternal;
 using solroNor.PdfWriter;
 using Xunit;
@@ -101,16 +102,22 @@ namespace solroNor.Tests
 
 		[Fact]
 		public void PStillExtractsTextAndRendersImagesAtTheResolution() {
-			string dir = Helpers.TempDir(), pdf = Helpers.MakePdf( dir, "doc", "Hello PStill" ), text = Path.Combine( dir, "doc.txt" );
+			string dir = Helpers.TempDir(), pdf = Helpers.MakePdf( dir, "doc", "Hello PStill", "Page two" ), text = Path.Combine( dir, "doc.txt" );
 			com.PostscriptToText( printer, dir, Path.Combine( dir, "doc.ps" ), text );
 			Assert.Contains( "Hello PStill", File.ReadAllText( text ) );
 
 			com.PdfToImages( printer, pdf, Path.Combine( dir, "a.jpg" ), "JPG", 36, true );
+			com.PdfToImages( printer, Helpers.MakePdf( dir, "one", "One page" ), Path.Combine( dir, "c.jpg" ), "jpeg", 36, false );
 			com.PdfToImages( printer, pdf, Path.Combine( dir, "b.tif" ), "tiff", 72, false );
-			using( var jpeg = Image.FromFile( Path.Combine( dir, "a.jpg" ) ) )
+			Assert.Equal( new[] { "a1.jpg", "a2.jpg", "c.jpg" }, Directory.GetFiles( dir, "*.jpg" ).Select( Path.GetFileName ).OrderBy( name => name ) );
+			using( var first = Image.FromFile( Path.Combine( dir, "a1.jpg" ) ) )
+			using( var second = Image.FromFile( Path.Combine( dir, "a2.jpg" ) ) )
 			using( var tiff = Image.FromFile( Path.Combine( dir, "b.tif" ) ) ) {
-				Assert.InRange( jpeg.Width, 280, 310 );
-				Assert.InRange( tiff.Width - 2 * jpeg.Width, -2, 2 );
+				Assert.InRange( first.Width, 280, 310 );
+				Assert.Equal( first.Size, second.Size );
+				Assert.NotEqual( File.ReadAllBytes( Path.Combine( dir, "a1.jpg" ) ), File.ReadAllBytes( Path.Combine( dir, "a2.jpg" ) ) );
+				Assert.InRange( tiff.Width - 2 * first.Width, -2, 2 );
+				Assert.Equal( 2, tiff.GetFrameCount( System.Drawing.Imaging.FrameDimension.Page ) );
 			}
 			Assert.Throws<ArgumentException>( () => com.PdfToImages( printer, pdf, Path.Combine( dir, "c.png" ), "png", 72, false ) );
 			Assert.False( File.Exists( Path.Combine( dir, "c.png" ) ) );
