@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using solroNor.Configuration;
 using solroNor.PdfWriter;
@@ -134,7 +135,7 @@ namespace solroNor.PdfInternal
 		/// Prints the pages firstPage to lastPage (0: the first or the last page) of a PDF file: the
 		/// PDF printer's Ghostscript makes PostScript of them, fit to the page size (in points) when
 		/// asked, at most at maxResolution dpi and in grey for 8 bits per pixel or less, and the
-		/// system's spooler prints it under the document name.
+		/// system's spooler prints it under the document name. With showProgress a window says so meanwhile.
 		/// </summary>
 		public static void PrintPdf( string pdfFileName, PrinterSelection printerSelection, string printToPrinterName, string pdfPrinterName, bool showProgress, int bitsPerPixel, string documentName, int maxResolution, bool scaleToFit, int firstPage, int lastPage, int timeoutMilliseconds, int pageWidth, int pageHeight ) {
 			if( !File.Exists( pdfFileName ) ) throw new FileNotFoundException( "The file '" + pdfFileName + "' to print does not exist.", pdfFileName );
@@ -175,12 +176,27 @@ namespace solroNor.PdfInternal
 			if( bitsPerPixel > 0 && bitsPerPixel <= 8 ) arguments.Append( " -sColorConversionStrategy=Gray -dProcessColorModel=/DeviceGray" );
 			arguments.Append( " " + Utility.Quote( pdfFileName ) );
 
+			string title = string.IsNullOrEmpty( documentName ) ? Path.GetFileName( pdfFileName ) : documentName;
+			Form progress = null;
 			try {
-				Utility.Run( Ghostscript.GetExecutable( pdfPrinterName ), arguments.ToString(), timeoutMilliseconds );
-				string title = string.IsNullOrEmpty( documentName ) ? Path.GetFileName( pdfFileName ) : documentName;
-				Utility.Run( "lp", "-d " + Utility.Quote( printerName ) + " -t " + Utility.Quote( title ) + " -- " + Utility.Quote( postscript ), 60000 );
+				if( showProgress ) {
+					FileVersionInfo product = GetPrinterVersionInfo( pdfPrinterName );
+					progress = new Form { Text = product.ProductName + " " + product.ProductVersion, Width = 400, Height = 100, FormBorderStyle = FormBorderStyle.FixedDialog, ControlBox = false, StartPosition = FormStartPosition.CenterScreen };
+					progress.Controls.Add( new Label { Text = "Printing " + title + "...", Dock = DockStyle.Fill, Padding = new Padding( 12 ) } );
+					progress.Show();
+				}
+				Task print = Task.Run( () => {
+					Utility.Run( Ghostscript.GetExecutable( pdfPrinterName ), arguments.ToString(), timeoutMilliseconds );
+					Utility.Run( "lp", "-d " + Utility.Quote( printerName ) + " -t " + Utility.Quote( title ) + " -- " + Utility.Quote( postscript ), 60000 );
+				} );
+				while( progress != null && !print.IsCompleted ) {
+					Application.DoEvents();
+					Thread.Sleep( 50 );
+				}
+				print.GetAwaiter().GetResult();
 			}
 			finally {
+				if( progress != null ) progress.Dispose();
 				File.Delete( postscript );
 			}
 		}

@@ -66,7 +66,7 @@ namespace solroNor.Tests
 		[Fact]
 		public void PrintPdfSendsThePageRangeToTheChosenQueue() {
 			string dir = Helpers.TempDir(), pdf = Helpers.MakePdf( dir, "four", "P1", "P2", "P3", "P4" ), id = Guid.NewGuid().ToString( "N" ).Substring( 0, 8 );
-			com.PrintPdf( pdf, "Specific", "PDF", printer, false, 24, "specific" + id, 150, true, 2, 3, 60000 );
+			com.PrintPdf( pdf, "Specific", "PDF", printer, true, 24, "specific" + id, 150, true, 2, 3, 60000 );
 			Assert.Equal( 2, Helpers.PageCount( WaitForPrintedFile( "specific" + id ) ) );
 			com.PrintPdfEx( pdf, "usedefault", null, printer, false, 8, "default" + id, 72, false, 4, 0, 60000, 300, 400 );
 			Assert.Equal( 1, Helpers.PageCount( WaitForPrintedFile( "default" + id ) ) );
