@@ -107,7 +107,7 @@ public static class PdfPrinting
             {
                 startPage1 = (startPage1 > 0 ? startPage1 : 1);
                 startPage2 = (startPage2 > 0 ? Math.Min(startPage2, count) : count);
-                if (startPage2 > count || startPage1 > count)
+                if (startPage2 > count || startPage1 > count || startPage1 > startPage2)
                 {
                     return;
                 }

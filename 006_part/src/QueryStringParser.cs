@@ -38,8 +38,8 @@ public static class QueryStringParser
                 // cultures.
                 str = str.ToLower(CultureInfo.CurrentCulture);
             }
-            // Add throws on a repeated key, so passing the same argument twice aborts parsing.
-            param.Add(str, str3);
+            // A repeated key keeps the last value given.
+            param[str] = str3;
             num++;
         }
         return param;
