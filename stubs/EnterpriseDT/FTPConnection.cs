@@ -38,12 +38,12 @@ namespace EnterpriseDT.Net.Ftp
                 throw new IOException("The file '" + localPath + "' was not uploaded to '" + remoteFile + "'.");
         }
 
-        /// <summary>An abrupt close drops the connection without saying goodbye to the server.</summary>
+        /// <summary>An abrupt close drops the connection without saying goodbye to the server; one never opened has nothing to close.</summary>
         public virtual void Close(bool abruptClose)
         {
             if (!abruptClose)
-                ftp.Disconnect();
-            ftp.Dispose();
+                ftp?.Disconnect();
+            ftp?.Dispose();
         }
     }
 
@@ -117,8 +117,8 @@ namespace EnterpriseDT.Net.Ftp
                 return;
             }
             if (!abruptClose)
-                sftp.Disconnect();
-            sftp.Dispose();
+                sftp?.Disconnect();
+            sftp?.Dispose();
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Security.Cryptography;
 using System.Runtime.InteropServices;
@@ -57,7 +58,7 @@ namespace solroNor.PdfWriter
                     }
                     else
                     {
-                        retryIntervalSeconds = Array.ConvertAll((retries ?? string.Empty).Split(','), double.Parse);
+                        retryIntervalSeconds = Array.ConvertAll((retries ?? string.Empty).Split(','), interval => double.Parse(interval, CultureInfo.InvariantCulture));
                     }
                 }
             }
@@ -133,8 +134,10 @@ namespace solroNor.PdfWriter
                         throw new Exception($"Error uploading to {url}.\n{e.Message}{ (e.InnerException == null ? "" : "\n" + e.InnerException.Message)}");
                 }
                 catch { throw; }
+                finally { e.Response?.Close(); }
             }
             catch { throw; }
+            finally { webClient.Dispose(); }
         }
 
         private void UploadFTP(string serverAddress, int serverPort, string userName, string password, string localFile, string remoteFile)
@@ -150,14 +153,21 @@ namespace solroNor.PdfWriter
                 UserName = userName,
                 Password = password
             };
-            ftpConn.Connect();
-            ftpConn.UploadFile(localFile, remoteFile);
-            ftpConn.Close(true);
+            try
+            {
+                ftpConn.Connect();
+                ftpConn.UploadFile(localFile, remoteFile);
+            }
+            finally
+            {
+                ftpConn.Close(true);
+            }
         }
 
         private void UploadSFTP(string serverAddress, int serverPort, string userName, string password, string localFile, string remoteFile, string serverValidationType, string knownHosts, string authenticationType, string privateKeyFile, string privateKeyPassword, string permissions, string hostKeyAlgorithms, string proxyType, string proxyAddress, int proxyPort)
         {
             string hint = "";
+            SecureFTPConnection sftpConn = null;
             try
             {
                 hint = "begin";
@@ -165,7 +175,7 @@ namespace solroNor.PdfWriter
                     serverPort = 22;
 
                 hint = "Instantiate SecureFTPConnection";
-                var sftpConn = new SecureFTPConnection();
+                sftpConn = new SecureFTPConnection();
 
                 hint = "Set the license";
                 sftpConn.LicenseOwner = LicenseOwner;
@@ -300,6 +310,7 @@ namespace solroNor.PdfWriter
             }
             catch (Exception ex)
             {
+                sftpConn?.Close(true);
                 string sMsg = $"Error in UploadSFTP function (hint: {hint}). [Exception: {ex.Message}]";
                 if (ex.InnerException != null)
                     sMsg += $" [{ex.InnerException.Message}]";
