@@ -22,9 +22,9 @@ namespace solroNor.Tests
 
 		[Fact]
 		public void PrintersAreTheSystemQueues() {
-			Assert.True( PrinterHelper.dj( "PDF" ) );
-			Assert.False( PrinterHelper.dj( "No Such Queue" ) );
-			Assert.Equal( "PDF", PrinterHelper.dj() );
+			Assert.True( PrinterHelper.IsInstalled( "PDF" ) );
+			Assert.False( PrinterHelper.IsInstalled( "No Such Queue" ) );
+			Assert.Equal( "PDF", PrinterHelper.GetDefaultPrinter() );
 		}
 	}
 }

@@ -9,7 +9,7 @@ public static class PathValidator
     /// Throws when the input file, or a PostScript file that is given, is not a valid path. An
     /// empty or null PostScript file is allowed.
     /// </summary>
-    public static void di(string inputFile, string psFile)
+    public static void Validate(string inputFile, string psFile)
     {
         Path.GetFullPath(inputFile);
         if (!string.IsNullOrEmpty(psFile))

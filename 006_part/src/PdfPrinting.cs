@@ -6,7 +6,7 @@ public static class PdfPrinting
 {
     public static void PrintPdf(
         string inputFile, 
-        string outputFile, 
+        string printerName, 
         string title, 
         string scale, 
         int startPage, 
@@ -16,13 +16,13 @@ public static class PdfPrinting
     {
         // Path validation runs first and can stop the print by throwing before the document is
         // opened.
-        PathValidator.di(inputFile, psFile);
-        PrintDocument(inputFile, outputFile, title, scale, startPage, lastPage, logic);
+        PathValidator.Validate(inputFile, psFile);
+        PrintDocument(inputFile, printerName, title, scale, startPage, lastPage, logic);
     }
 
     private static void PrintDocument(
         string inputFile, 
-        string outputFile, 
+        string printerName, 
         string title, 
         string scale, 
         int startPage, 
@@ -34,54 +34,54 @@ public static class PdfPrinting
         {
             return;
         }
-        int startPage1 = 0;
-        int startPage2 = 0;
-        float num = 100f;
-        PdfPrintScaleMode customScale;
+        int fromPage = 0;
+        int toPage = 0;
+        float scalePercent = 100f;
+        PdfPrintScaleMode scaleMode;
         if (scale != null && scale == StringResolver.GetString(-1828369328))
         {
-            customScale = PdfPrintScaleMode.Fit;
+            scaleMode = PdfPrintScaleMode.Fit;
         }
         else if (scale != null && scale == StringResolver.GetString(-1828369306))
         {
-            customScale = PdfPrintScaleMode.ActualSize;
+            scaleMode = PdfPrintScaleMode.ActualSize;
         }
         else
         {
             // Unparseable or null scale text falls back to 100 percent.
-            if (!float.TryParse(scale, out num))
+            if (!float.TryParse(scale, out scalePercent))
             {
-                num = 100f;
+                scalePercent = 100f;
             }
-            customScale = PdfPrintScaleMode.CustomScale;
+            scaleMode = PdfPrintScaleMode.CustomScale;
         }
         PdfDocumentProcessor pdfDocumentProcessor = new PdfDocumentProcessor();
         try
         {
             pdfDocumentProcessor.LoadDocument(inputFile);
-            PdfPrinterSettings pdfPrinterSetting = new PdfPrinterSettings();
-            pdfPrinterSetting.ScaleMode = customScale;
-            if (customScale == PdfPrintScaleMode.CustomScale)
+            PdfPrinterSettings printerSettings = new PdfPrinterSettings();
+            printerSettings.ScaleMode = scaleMode;
+            if (scaleMode == PdfPrintScaleMode.CustomScale)
             {
-                pdfPrinterSetting.Scale = num;
+                printerSettings.Scale = scalePercent;
             }
-            int count = 0;
+            int pageCount = 0;
             // The page count is needed only when a range is requested or the range-producing mode
             // is chosen.
             if (startPage > 0 || lastPage > 0 || logic == StringResolver.GetString(-1828369287))
             {
-                count = pdfDocumentProcessor.Document.Pages.Count;
-                startPage1 = (startPage > 0 ? startPage : 1);
+                pageCount = pdfDocumentProcessor.Document.Pages.Count;
+                fromPage = (startPage > 0 ? startPage : 1);
                 // The last page is clamped to the document length, e.g. last=50 on a 12-page file
                 // gives 12.
-                startPage2 = (lastPage > 0 ? Math.Min(lastPage, count) : count);
-                if (startPage1 > count)
+                toPage = (lastPage > 0 ? Math.Min(lastPage, pageCount) : pageCount);
+                if (fromPage > pageCount)
                 {
                     return;
                 }
             }
             // A named printer that fails the check switches to another mode.
-            if (logic == StringResolver.GetString(-1828369393) && !PrinterHelper.dj(outputFile))
+            if (logic == StringResolver.GetString(-1828369393) && !PrinterHelper.IsInstalled(printerName))
             {
                 logic = StringResolver.GetString(-1828369408);
             }
@@ -91,13 +91,13 @@ public static class PdfPrinting
             else if (logic == StringResolver.GetString(-1828369287))
             {
                 // This mode may replace the printer and adjust both range ends through the refs.
-                outputFile = PrinterHelper.dj(outputFile, ref startPage1, ref startPage2);
+                printerName = PrinterHelper.ChoosePrinter(printerName, ref fromPage, ref toPage);
             }
             else
             {
-                outputFile = PrinterHelper.dj();
+                printerName = PrinterHelper.GetDefaultPrinter();
             }
-            if (outputFile == null || !PrinterHelper.dj(outputFile))
+            if (printerName == null || !PrinterHelper.IsInstalled(printerName))
             {
                 return;
             }
@@ -105,36 +105,35 @@ public static class PdfPrinting
             // out-of-range result prints nothing.
             if (startPage > 0 || lastPage > 0 || logic == StringResolver.GetString(-1828369287))
             {
-                startPage1 = (startPage1 > 0 ? startPage1 : 1);
-                startPage2 = (startPage2 > 0 ? Math.Min(startPage2, count) : count);
-                if (startPage2 > count || startPage1 > count || startPage1 > startPage2)
+                fromPage = (fromPage > 0 ? fromPage : 1);
+                toPage = (toPage > 0 ? Math.Min(toPage, pageCount) : pageCount);
+                if (toPage > pageCount || fromPage > pageCount || fromPage > toPage)
                 {
                     return;
                 }
-                int[] pageNumbers = new int[startPage2 - startPage1 + 1];
-                for (int i = startPage1; i <= startPage2; i = 1 + i)
+                int[] pageNumbers = new int[toPage - fromPage + 1];
+                for (int i = fromPage; i <= toPage; i++)
                 {
-                    pageNumbers[i - startPage1] = i;
+                    pageNumbers[i - fromPage] = i;
                 }
-                pdfPrinterSetting.PageNumbers = pageNumbers;
+                printerSettings.PageNumbers = pageNumbers;
             }
-            pdfPrinterSetting.Settings.PrinterName = outputFile;
+            printerSettings.Settings.PrinterName = printerName;
             // An unknown printer name fails here with an exception rather than a silent return.
-            if (!pdfPrinterSetting.Settings.IsValid)
+            if (!printerSettings.Settings.IsValid)
             {
-                throw new Exception(StringResolver.GetString(-1828369361) + outputFile + StringResolver.GetString(-1828369357));
+                throw new Exception(StringResolver.GetString(-1828369361) + printerName + StringResolver.GetString(-1828369357));
             }
             // A blank or whitespace title is replaced with a default title.
-            string str3 = (string.IsNullOrWhiteSpace(title) ? StringResolver.GetString(-1828368949) : title);
-            pdfDocumentProcessor.Document.Title = str3;
-            pdfDocumentProcessor.Print(pdfPrinterSetting);
+            pdfDocumentProcessor.Document.Title = string.IsNullOrWhiteSpace(title) ? StringResolver.GetString(-1828368949) : title;
+            pdfDocumentProcessor.Print(printerSettings);
             pdfDocumentProcessor.CloseDocument();
         }
         finally
         {
             if (pdfDocumentProcessor != null)
             {
-                ((IDisposable)pdfDocumentProcessor).Dispose();
+                pdfDocumentProcessor.Dispose();
             }
         }
     }

@@ -9,7 +9,7 @@ public static class PrinterHelper
     /// <summary>
     /// Whether a printer of that name is installed.
     /// </summary>
-    public static bool dj(string printerName)
+    public static bool IsInstalled(string printerName)
     {
         foreach (string installed in PrinterSettings.InstalledPrinters)
         {
@@ -24,7 +24,7 @@ public static class PrinterHelper
     /// <summary>
     /// The system's default printer.
     /// </summary>
-    public static string dj()
+    public static string GetDefaultPrinter()
     {
         return new PrinterSettings().PrinterName;
     }
@@ -33,13 +33,13 @@ public static class PrinterHelper
     /// Shows the print dialog with the printer and page range given. Returns the printer chosen,
     /// with the range as the user left it, or null when the dialog is cancelled.
     /// </summary>
-    public static string dj(string printerName, ref int fromPage, ref int toPage)
+    public static string ChoosePrinter(string printerName, ref int fromPage, ref int toPage)
     {
         using (PrintDialog dialog = new PrintDialog())
         {
             dialog.UseEXDialog = true;
             dialog.AllowSomePages = true;
-            if (dj(printerName))
+            if (IsInstalled(printerName))
             {
                 dialog.PrinterSettings.PrinterName = printerName;
             }

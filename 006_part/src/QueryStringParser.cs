@@ -8,40 +8,38 @@ public static class QueryStringParser
 {
     public static StringMap ParseQuery(string[] args, bool caseSensitive)
     {
-        string str;
-        StringMap param = new StringMap();
-        string[] strArrays = args;
-        int num = 0;
-        while (num < (int)strArrays.Length)
+        StringMap map = new StringMap();
+        int index = 0;
+        while (index < args.Length)
         {
-            string str2 = strArrays[num];
-            str = string.Empty;
-            string str3 = string.Empty;
+            string argument = args[index];
+            string key;
+            string value = string.Empty;
             // Splits on the first separator only, so the value may itself contain the separator;
             // an argument without one becomes a key with an empty value.
-            int num1 = str2.IndexOf(StringResolver.GetString(-1828369252), StringComparison.Ordinal);
-            if (num1 == -1)
+            int separatorIndex = argument.IndexOf(StringResolver.GetString(-1828369252), StringComparison.Ordinal);
+            if (separatorIndex == -1)
             {
-                str = str2;
+                key = argument;
             }
             else
             {
-                str = str2.Substring(0, num1);
-                if (str2.Length > num1 + 1)
+                key = argument.Substring(0, separatorIndex);
+                if (argument.Length > separatorIndex + 1)
                 {
-                    str3 = str2.Substring(num1 + 1, str2.Length - num1 - 1);
+                    value = argument.Substring(separatorIndex + 1, argument.Length - separatorIndex - 1);
                 }
             }
             if (!caseSensitive)
             {
                 // Lowercasing uses the current culture, so keys may compare differently under some
                 // cultures.
-                str = str.ToLower(CultureInfo.CurrentCulture);
+                key = key.ToLower(CultureInfo.CurrentCulture);
             }
             // A repeated key keeps the last value given.
-            param[str] = str3;
-            num++;
+            map[key] = value;
+            index++;
         }
-        return param;
+        return map;
     }
 }
