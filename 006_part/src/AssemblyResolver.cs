@@ -104,7 +104,7 @@ internal static class AssemblyResolver
     /// </summary>
     private static string GetCultureName(CultureInfo culture)
     {
-        if (culture == (CultureInfo)null)
+        if (culture == null)
         {
             return string.Empty;
         }
@@ -118,16 +118,16 @@ internal static class AssemblyResolver
     private static Assembly FindLoadedAssembly(AssemblyName requested)
     {
         Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
-        int num = 0;
+        int index = 0;
         Assembly assembly;
         while (true)
         {
-            if (num >= assemblies.Length)
+            if (index >= assemblies.Length)
             {
-                return (Assembly)null;
+                return null;
             }
 
-            assembly = assemblies[num];
+            assembly = assemblies[index];
             AssemblyName name = assembly.GetName();
             // Case-insensitive comparison mirrors the lowercase keys used for resource lookup.
             if (string.Equals(name.Name, requested.Name, StringComparison.InvariantCultureIgnoreCase) && 
@@ -136,7 +136,7 @@ internal static class AssemblyResolver
                 break;
             }
 
-            num++;
+            index++;
         }
         return assembly;
     }
@@ -145,7 +145,7 @@ internal static class AssemblyResolver
     {
         byte[] buffer = new byte[81920];
         int count;
-        while ((count = source.Read(buffer, 0, (int)buffer.Length)) != 0)
+        while ((count = source.Read(buffer, 0, buffer.Length)) != 0)
         {
             destination.Write(buffer, 0, count);
         }
@@ -165,15 +165,15 @@ internal static class AssemblyResolver
                 DeflateStream deflateStream = new DeflateStream(manifestResourceStream, CompressionMode.Decompress);
                 try
                 {
-                    MemoryStream memories = new MemoryStream();
-                    CopyTo(deflateStream, memories);
+                    MemoryStream memoryStream = new MemoryStream();
+                    CopyTo(deflateStream, memoryStream);
                     // Rewind so callers read the decompressed image from the start.
-                    memories.Position = (long)0;
-                    return memories;
+                    memoryStream.Position = 0;
+                    return memoryStream;
                 }
                 finally
                 {
-                    ((IDisposable)deflateStream).Dispose();
+                    deflateStream.Dispose();
                 }
             }
         }
@@ -185,12 +185,12 @@ internal static class AssemblyResolver
     /// </summary>
     private static Stream OpenResource(Dictionary<string, string> resources, string name)
     {
-        string stream;
-        if (resources.TryGetValue(name, out stream))
+        string resourceName;
+        if (resources.TryGetValue(name, out resourceName))
         {
-            return OpenResource(stream);
+            return OpenResource(resourceName);
         }
-        return (Stream)null;
+        return null;
     }
 
     /// <summary>
@@ -199,9 +199,9 @@ internal static class AssemblyResolver
     /// </summary>
     private static byte[] ReadAll(Stream stream)
     {
-        byte[] length = new byte[(int)stream.Length];
-        stream.Read(length, 0, (int)length.Length);
-        return length;
+        byte[] bytes = new byte[(int)stream.Length];
+        stream.Read(bytes, 0, bytes.Length);
+        return bytes;
     }
 
     private static Assembly LoadFromResources(
@@ -211,32 +211,32 @@ internal static class AssemblyResolver
     {
         // Lowercasing here must match the keys added in the static constructor; a satellite
         // assembly's key is its culture name, a separator, then the name.
-        string lowerInvariant = assemblyName.Name.ToLowerInvariant();
+        string key = assemblyName.Name.ToLowerInvariant();
         if (assemblyName.CultureInfo != null && !string.IsNullOrEmpty(assemblyName.CultureInfo.Name))
         {
-            lowerInvariant = assemblyName.CultureInfo.Name + StringResolver.GetString(-1828369276) + lowerInvariant;
+            key = assemblyName.CultureInfo.Name + StringResolver.GetString(-1828369276) + key;
         }
-        byte[] numArray;
-        using (Stream manifestResourceStream = OpenResource(assemblies, lowerInvariant))
+        byte[] assemblyBytes;
+        using (Stream assemblyStream = OpenResource(assemblies, key))
         {
-            if (manifestResourceStream == null)
+            if (assemblyStream == null)
             {
-                return (Assembly)null;
+                return null;
             }
             
-            numArray = ReadAll(manifestResourceStream);
+            assemblyBytes = ReadAll(assemblyStream);
         }
-        using (Stream stream = OpenResource(symbols, lowerInvariant))
+        using (Stream symbolStream = OpenResource(symbols, key))
         {
-            if (stream != null)
+            if (symbolStream != null)
             {
                 // The symbol image is passed alongside the assembly so loaded code gets debug
                 // information when it is embedded.
-                return Assembly.Load(numArray, ReadAll(stream));
+                return Assembly.Load(assemblyBytes, ReadAll(symbolStream));
             }
         }
 
-        return Assembly.Load(numArray);
+        return Assembly.Load(assemblyBytes);
     }
 
     /// <summary>
@@ -249,7 +249,7 @@ internal static class AssemblyResolver
         {
             if (failedNames.ContainsKey(args.Name))
             {
-                return (Assembly)null;
+                return null;
             }
         }
 
@@ -257,13 +257,13 @@ internal static class AssemblyResolver
         // Returning an already loaded assembly avoids loading a second copy of the same image from
         // bytes.
         Assembly assembly = FindLoadedAssembly(assemblyName);
-        if (assembly != (Assembly)null)
+        if (assembly != null)
         {
             return assembly;
         }
 
         assembly = LoadFromResources(assemblyResources, symbolResources, assemblyName);
-        if (assembly == (Assembly)null)
+        if (assembly == null)
         {
             lock (syncRoot)
             {
@@ -289,6 +289,6 @@ internal static class AssemblyResolver
         {
             return;
         }
-        AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(OnAssemblyResolve);
+        AppDomain.CurrentDomain.AssemblyResolve += OnAssemblyResolve;
     }
 }
