@@ -1,4 +1,4 @@
-// Stand-in for the PDF printing library that 006 (PrintPdf.exe) uses, with only the members that
+// Stand-in for the PDF printing library that PrintPdf.exe uses, with only the members that
 // PdfPrinting calls. The page count is read from the real file with PDFsharp. Print sends the selected
 // pages to the printer as blank pages through System.Drawing.Printing, since no renderer is rebuilt here.
 using System;
